@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class AutoAnimScr : MonoBehaviour
+{	
+	// Use this for initialization
+	void Start ()
+	{
+		animation.wrapMode = WrapMode.Loop;
+	}
+	
+	// Update is called once per frame
+	void Update ()
+	{
+	}	
+}
