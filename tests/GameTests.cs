@@ -74,8 +74,8 @@ public class GameTests {
 
 	[Fact]
 	public void DraggingPansTheMapAndOnlyATapPicks(){
-		Play("Map", "drag 480 320 680 320");
-		Assert.Equal(4, Obj("Map").transform.position.x, 1);
+		Play("Map", "drag 480 320 500 320");
+		Assert.Equal(0.4f, Obj("Map").transform.position.x, 2);
 		Assert.False(Shows("LEVEL 1"));
 		Play("Map", "drag 480 320 484 320");
 		Assert.True(Shows("LEVEL 1"));

@@ -81,7 +81,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public enum WrapMode { Default, Once, Loop }
+	public enum WrapMode { Default, Loop }
 
 	public class AnimationState {
 		public string name;

@@ -37,8 +37,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public bool isDone { get { return true; } }
-
 		//blank placeholder art named after the URL, with the size a PNG's header gives
 		public Texture2D texture { get {
 			bool png = bytes.Length > 24 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G';
