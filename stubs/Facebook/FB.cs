@@ -110,6 +110,7 @@ namespace Facebook {
 
 namespace Facebook.MiniJSON {
 	public static class Json {
-		public static string Serialize(object obj){return JsonSerializer.Serialize(obj, new JsonSerializerOptions{IncludeFields = true});}
+		internal static readonly JsonSerializerOptions options = new JsonSerializerOptions{IncludeFields = true};
+		public static string Serialize(object obj){return JsonSerializer.Serialize(obj, options);}
 	}
 }

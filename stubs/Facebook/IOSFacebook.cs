@@ -36,7 +36,7 @@ namespace Facebook {
 		static string StateFile { get { return Setting("FB_STATE_FILE") == "" ? "facebook.json" : Setting("FB_STATE_FILE"); } }
 
 		static FBState Load(){
-			return File.Exists(StateFile) ? JsonSerializer.Deserialize<FBState>(File.ReadAllText(StateFile), new JsonSerializerOptions{IncludeFields = true}) : new FBState();
+			return File.Exists(StateFile) ? JsonSerializer.Deserialize<FBState>(File.ReadAllText(StateFile), Json.options) : new FBState();
 		}
 
 		static void Save(FBState state){File.WriteAllText(StateFile, Json.Serialize(state));}
