@@ -347,6 +347,18 @@ public class GameTests {
 		Environment.SetEnvironmentVariable("FB_USER_ID", me);
 		Play("Map", fbButton, "wait 1", "press msgIcon", "wait 1", "press gave you an item\\nclaim your gift now", "wait 1", "press msgIcon", "wait 1");
 		Assert.True(Shows("No gifts available") && Shows("No request available"));
+		Assert.DoesNotContain("Exception", Then("press No gifts available", "press No request available"));
+	}
+
+	[Fact]
+	public void TheInboxLoadsAgainAfterAConnectionError(){
+		Play("Map", fbButton, "wait 1");
+		Environment.SetEnvironmentVariable("WWW_REWRITE", "https://www.game-studio.example/websites/frozentroll/=http://127.0.0.1:" + FreePort() + "/");
+		Then("press msgIcon", "wait 1");
+		Assert.True(Shows("Cannot get request\nTry again (-6)"));
+		Environment.SetEnvironmentVariable("WWW_REWRITE", rewrite);
+		Then("press Cannot get request\\nTry again (-6)", "press msgIcon", "press msgIcon", "wait 1");
+		Assert.True(Shows("No gifts available") && Shows("No request available"));
 	}
 
 	[Fact]
@@ -384,9 +396,10 @@ public class GameTests {
 
 	[Fact]
 	public void GameOverOpensTheOptionsAndPostsAScore(){
+		PlayerPrefs.SetInt("score", 42);
 		Play("Map", fbButton, "wait 1", "send FBManager OnGameOver 1", "wait 1");
 		Assert.True(Shows("Log\nOut"));
-		Assert.Equal(1, Facebook("scores").GetProperty(me).GetInt32());
+		Assert.Equal(42, Facebook("scores").GetProperty(me).GetInt32());
 	}
 
 	[Fact]

@@ -142,7 +142,7 @@ public sealed class FBManagerScr : MonoBehaviour
 
 			if (eventId == 1) {
 
-				this.CallFBAPIScore (1);
+				this.CallFBAPIScore (PlayerPrefs.GetInt ("score"));
 				if (withServer && !checkUserCorRunning) {
 					StartCoroutine (this.CheckUserData ());
 				}
@@ -315,6 +315,7 @@ public sealed class FBManagerScr : MonoBehaviour
 			lastResponse = url + "\nerror getting send data\n" + www.error;
 			fbMsg = "Cannot get request\nTry again (-5)";
 			showFBMsg = true;
+			this.sendDataCorRunning = false;
 		} else if (www.text == "error") {
 			lastResponse = url + "\nerror getting send data\n" + www.error;
 			fbMsg = "Cannot get request\nTry again (-5)";
@@ -399,6 +400,7 @@ public sealed class FBManagerScr : MonoBehaviour
 			lastResponse = url + "\nerror server data\n" + www.error;
 			fbMsg = "Cannot get request\nTry again (-6)";
 			showFBMsg = true;
+			this.reqDataCorRunning = false;
 		} else if (www.text == "error") {
 			lastResponse = url + "\nerror server data\n" + www.error;
 			fbMsg = "Cannot get request\nTry again (-6)";
@@ -1399,7 +1401,7 @@ public sealed class FBManagerScr : MonoBehaviour
 					}
 					
 					if (GUI.Button (new Rect (15 + fbButtSize * 2, 15 + fbButtSize * 2, fbButtSize * 3, fbButtSize), this.askStrShow)) {
-						if (reqFromList [askTab] != null) {
+						if (askTab < reqFromList.Count && reqFromList [askTab] != null) {
 							showFeed = false;
 							this.arrOutInbox = "<";
 							Screen.sleepTimeout = SleepTimeout.NeverSleep;
@@ -1446,7 +1448,7 @@ public sealed class FBManagerScr : MonoBehaviour
 					}
 					if (GUI.Button (new Rect (15 + fbButtSize * 2, 20 + fbButtSize * 3, fbButtSize * 3, fbButtSize), getStrShow)) {
                                                 						
-						if (sendFromList [getTab] != null) {
+						if (getTab < sendFromList.Count && sendFromList [getTab] != null) {
 							showFeed = false;
 							this.arrOutInbox = "<";
 							Screen.sleepTimeout = SleepTimeout.NeverSleep;
