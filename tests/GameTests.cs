@@ -44,6 +44,11 @@ public class GameTests {
 		return "https://www.game-studio.example/websites/frozentroll/=http://127.0.0.1:" + port + "/;https://graph.facebook.com/=http://127.0.0.1:" + port + "/graph/";
 	}
 
+	//the studio's host points at a port that nothing listens on
+	static void ServerDown(){
+		Environment.SetEnvironmentVariable("WWW_REWRITE", "https://www.game-studio.example/websites/frozentroll/=http://127.0.0.1:" + FreePort() + "/");
+	}
+
 	string Play(string scene, params string[] commands){
 		host = new Host(scene, 960, 640);
 		return Then(commands);
@@ -260,7 +265,7 @@ public class GameTests {
 		Environment.SetEnvironmentVariable("FB_USER_ID", null);
 		Play("Map", fbButton, "wait 1");
 		Assert.True(Shows("FB Login Cancelled\nPlease log again"));
-		Environment.SetEnvironmentVariable("WWW_REWRITE", "https://www.game-studio.example/websites/frozentroll/=http://127.0.0.1:" + FreePort() + "/");
+		ServerDown();
 		Play("Map", fbButton, "wait 1");
 		Assert.True(Shows("Cannot Connect to Server\nTry again (-9)"));
 	}
@@ -353,7 +358,7 @@ public class GameTests {
 	[Fact]
 	public void TheInboxLoadsAgainAfterAConnectionError(){
 		Play("Map", fbButton, "wait 1");
-		Environment.SetEnvironmentVariable("WWW_REWRITE", "https://www.game-studio.example/websites/frozentroll/=http://127.0.0.1:" + FreePort() + "/");
+		ServerDown();
 		Then("press msgIcon", "wait 1");
 		Assert.True(Shows("Cannot get request\nTry again (-6)"));
 		Environment.SetEnvironmentVariable("WWW_REWRITE", rewrite);
