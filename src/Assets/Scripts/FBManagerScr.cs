@@ -550,8 +550,7 @@ public sealed class FBManagerScr : MonoBehaviour
 			lastResponse = this.fbMsg;
 		} else {
 			var json = SimpleJSON.JSON.Parse (result.Text);
-			string x = json ["data"] [0] ["publish_actions"].Value;
-			if (x == "1") {
+			if (json ["data"] [0] ["publish_actions"].Value == "1") {
 				this.fbPic = fbTempPic;
 				this.fbEnGuiSw = true;
 				this.fbButtonSw = true;
@@ -656,8 +655,7 @@ public sealed class FBManagerScr : MonoBehaviour
 			lastResponse = "Error Response:\n" + result.Error;
 		} else if (result.Text != String.Empty) {
 			string[] tempArr = result.Text.Split ("=" [0]);
-			string[] y = tempArr [1].Split ("&" [0]);
-			lastResponse = "succes:\n" + y [0] + "\n" + result.Text;
+			lastResponse = "succes:\n" + tempArr [1].Split ("&" [0]) [0] + "\n" + result.Text;
 		} else {
 			lastResponse = "opened not from request";
 		}
@@ -705,12 +703,10 @@ public sealed class FBManagerScr : MonoBehaviour
 		string[] exIds = (this.FriendSelectorExcludeIds == String.Empty) 
             ? null 
             : this.FriendSelectorExcludeIds.Split (new char[] { ',' });
-		string filters = this.FriendSelectorFilters;
-		
 		FB.AppRequest (
             this.FriendSelectorMessage,
             null,
-            filters,
+            this.FriendSelectorFilters,
             exIds,
             maxRecipients,
             this.FriendSelectorData,
@@ -726,8 +722,7 @@ public sealed class FBManagerScr : MonoBehaviour
 			this.fbButtonSw = true;
 			askItemCorRunning = false;
 		} else {
-			string tempResult = result.Text;
-			var aResult = SimpleJSON.JSON.Parse (tempResult);
+			var aResult = SimpleJSON.JSON.Parse (result.Text);
 			string req = aResult ["request"].Value;
 			if (aResult ["to"].Count >= 1) {
 				int cToIds = aResult ["to"].Count;
@@ -752,8 +747,7 @@ public sealed class FBManagerScr : MonoBehaviour
 			this.fbButtonSw = true;
 			sendItemCorRunning = false;
 		} else {
-			string tempResult = result.Text;
-			var aResult = SimpleJSON.JSON.Parse (tempResult);
+			var aResult = SimpleJSON.JSON.Parse (result.Text);
 			string req = aResult ["request"].Value;
 			if (aResult ["to"].Count >= 1) {
 				int cToIds = aResult ["to"].Count;
@@ -783,9 +777,6 @@ public sealed class FBManagerScr : MonoBehaviour
 			throw new ArgumentException ("\"To Comma Ids\" must be specificed", "to");
 		}
 		
-		string title = this.DirectRequestTitle;
-        FacebookDelegate callBack = this.DirectReqCallback;
-
 		FB.AppRequest (
             this.DirectRequestMessage,
             this.DirectRequestTo.Split (new char[] { ',' }),
@@ -793,8 +784,8 @@ public sealed class FBManagerScr : MonoBehaviour
             null,
             null,
             String.Empty,
-            title,
-            callBack);
+            this.DirectRequestTitle,
+            this.DirectReqCallback);
 	}
 
 	private void CallFBFeed ()
