@@ -40,7 +40,7 @@ public class MapNodeScr : MonoBehaviour {
 		if(!showLevelEnter){
 			CheckHD();
 			mapObj.GetComponent<MapScr>().SoundPlay();
-			mapObj.GetComponent<MapScr>().DeactivateNopeTo();
+			mapObj.GetComponent<MapScr>().DeactivateNodes();
 	        nodeImgObj.renderer.material.mainTexture = redTex;
 	        PlayerPrefs.SetInt("active", levelNum);
 			CenterCam();

@@ -47,7 +47,7 @@ public class MapScr : MonoBehaviour {
 		}
 	}
 	
-	public void DeactivateNopeTo(){
+	public void DeactivateNodes(){
 		foreach(GameObject obj in nodeObjs){
 			obj.GetComponent<MapNodeScr>().Deactivate();
 		}
