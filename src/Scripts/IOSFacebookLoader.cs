@@ -8,7 +8,7 @@ namespace Facebook
     {
       get
       {
-        return Facebook.FBComponentFactory.GetComponent<IOSFacebook>(Facebook.IfNotExist.AddNew);
+        return FBComponentFactory.GetComponent<IOSFacebook>(IfNotExist.AddNew);
       }
     }
 
