@@ -30,6 +30,8 @@ public class GameTests {
 		PlayerPrefs.DeleteAll();
 	}
 
+	const string studio = "https://www.game-studio.example/websites/frozentroll/";
+
 	static int FreePort(){
 		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
@@ -41,12 +43,12 @@ public class GameTests {
 	static string StartServer(){
 		int port = FreePort();
 		server.Start(port);
-		return "https://www.game-studio.example/websites/frozentroll/=http://127.0.0.1:" + port + "/;https://graph.facebook.com/=http://127.0.0.1:" + port + "/graph/";
+		return studio + "=http://127.0.0.1:" + port + "/;https://graph.facebook.com/=http://127.0.0.1:" + port + "/graph/";
 	}
 
 	//the studio's host points at a port that nothing listens on
 	static void ServerDown(){
-		Environment.SetEnvironmentVariable("WWW_REWRITE", "https://www.game-studio.example/websites/frozentroll/=http://127.0.0.1:" + FreePort() + "/");
+		Environment.SetEnvironmentVariable("WWW_REWRITE", studio + "=http://127.0.0.1:" + FreePort() + "/");
 	}
 
 	string Play(string scene, params string[] commands){
